@@ -24,7 +24,7 @@ namespace Aladdin.HASP
         /// <summary>
         /// Environment variable naming the folder of the plugged dongle
         /// </summary>
-        public const string DongleDirVariable = "HASP_DONGLE_DIR";
+        private const string DongleDirVariable = "HASP_DONGLE_DIR";
 
         /// <summary>
         /// Folder of the dongle while logged in, else null

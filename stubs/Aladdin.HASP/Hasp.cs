@@ -61,12 +61,13 @@ namespace Aladdin.HASP
         {
             Logout();
             string dir = Environment.GetEnvironmentVariable(DongleDirVariable);
-            if (string.IsNullOrEmpty(dir) || !File.Exists(Path.Combine(dir, "haspid")))
+            string idFile = string.IsNullOrEmpty(dir) ? null : Path.Combine(dir, "haspid");
+            if (idFile == null || !File.Exists(idFile))
             {
                 Trace.WriteLine("Hasp - no dongle plugged in");
                 return HaspStatus.DongleNotFound;
             }
-            m_HaspId = File.ReadAllText(Path.Combine(dir, "haspid")).Trim();
+            m_HaspId = File.ReadAllText(idFile).Trim();
             m_DongleDir = dir;
             return HaspStatus.StatusOk;
         }

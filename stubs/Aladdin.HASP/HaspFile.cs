@@ -26,6 +26,14 @@ namespace Aladdin.HASP
         }
 
         /// <summary>
+        /// The file that holds the memory
+        /// </summary>
+        private string MainPath
+        {
+            get { return Path.Combine(m_Hasp.DongleDir, "main"); }
+        }
+
+        /// <summary>
         /// Fill a buffer from the start of the memory
         /// </summary>
         /// <returns>StatusOk, NotLoggedIn or OutOfRange</returns>
@@ -51,7 +59,7 @@ namespace Aladdin.HASP
                 return HaspStatus.OutOfRange;
             byte[] memory = Load();
             Array.Copy(buffer, offset, memory, 0, length);
-            File.WriteAllBytes(Path.Combine(m_Hasp.DongleDir, "main"), memory);
+            File.WriteAllBytes(MainPath, memory);
             return HaspStatus.StatusOk;
         }
 
@@ -73,10 +81,9 @@ namespace Aladdin.HASP
         private byte[] Load()
         {
             byte[] memory = new byte[MAINSIZE];
-            string path = Path.Combine(m_Hasp.DongleDir, "main");
-            if (File.Exists(path))
+            if (File.Exists(MainPath))
             {
-                byte[] stored = File.ReadAllBytes(path);
+                byte[] stored = File.ReadAllBytes(MainPath);
                 Array.Copy(stored, memory, Math.Min(stored.Length, MAINSIZE));
             }
             return memory;
